@@ -58,7 +58,7 @@ namespace DalvaLio.Gui
 		public string Title {
 			get {
 				if(string.IsNullOrEmpty(this.fileName)) return "New Script";
-				return Path.GetFileName(this.fileName);
+				return System.IO.Path.GetFileName(this.fileName);
 			}
 		}
 
