@@ -80,5 +80,30 @@ namespace DalvaLio.Tests
 			page.Comment();
 			Assert.IsFalse(page.CanRedo);
 		}
+
+		[Test]
+		public void PrintToPdf()
+		{
+			string text = "";
+			for(int i = 1; i <= 150; i++) text += "line " + i + "\n";
+			EditorPage page = new EditorPage(Script(text));
+			string pdf = Path.GetTempFileName() + ".pdf";
+			// The print dialog is modal: answer it as a user would, once it shows.
+			GLib.Timeout.Add(200, delegate {
+				foreach(Window window in Window.ListToplevels()) {
+					PrintUnixDialog dialog = window as PrintUnixDialog;
+					if(dialog == null) continue;
+					PrintSettings settings = new PrintSettings();
+					settings.Printer = "Print to File";
+					settings.Set("output-uri", new Uri(pdf).AbsoluteUri);
+					dialog.Settings = settings;
+					dialog.Respond(ResponseType.Ok);
+					return false;
+				}
+				return true;
+			});
+			Assert.AreEqual(PrintOperationResult.Apply, page.Print(null));
+			StringAssert.Contains("/Count 3", File.ReadAllText(pdf));
+		}
 	}
 }
