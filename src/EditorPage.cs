@@ -283,7 +283,7 @@ namespace DalvaLio.Gui
 			
 			for(int i = startLine; i <= endLine; i++) {
 				Gtk.TextIter iterStart = this.sourceBuffer.GetIterAtLine(i);
-				Gtk.TextIter iterEnd = this.sourceBuffer.GetIterAtLine(i + 1);
+				Gtk.TextIter iterEnd = this.sourceBuffer.GetIterAtOffset(iterStart.Offset + iterStart.CharsInLine);
 				string lineText = this.sourceBuffer.GetText(iterStart, iterEnd, true);
 				// TrimStart lets indented comments match. The search then removes only the first
 				// "//" in the line and keeps the indentation.

@@ -22,6 +22,13 @@ namespace DalvaLio.Tests
 			return fileName;
 		}
 
+		private static string Selected(EditorPage page)
+		{
+			Clipboard clipboard = Clipboard.Get(Gdk.Selection.Primary);
+			page.Copy(clipboard);
+			return clipboard.WaitForText();
+		}
+
 		[Test]
 		public void OpenSaveAndReset()
 		{
@@ -104,6 +111,93 @@ namespace DalvaLio.Tests
 			});
 			Assert.AreEqual(PrintOperationResult.Apply, page.Print(null));
 			StringAssert.Contains("/Count 3", File.ReadAllText(pdf));
+		}
+
+		[Test]
+		public void CutCopyAndPaste()
+		{
+			EditorPage page = new EditorPage(Script("one\ntwo\n"));
+			Clipboard clipboard = Clipboard.Get(Gdk.Selection.Clipboard);
+			page.Find("one", true, true, false, false);
+			page.Copy(clipboard);
+			Assert.AreEqual("one", clipboard.WaitForText());
+			page.Find("two", true, true, false, false);
+			page.Cut(clipboard);
+			Assert.AreEqual("one\n\n", page.Text);
+			page.Paste(clipboard);
+			page.Paste(clipboard);
+			while(Application.EventsPending()) Application.RunIteration();
+			Assert.AreEqual("one\ntwotwo\n", page.Text);
+		}
+
+		[Test]
+		public void SelectAllAndClear()
+		{
+			EditorPage page = new EditorPage(Script("one\ntwo"));
+			Assert.IsFalse(page.HasSelection);
+			page.SelectAll();
+			Assert.IsTrue(page.HasSelection);
+			Assert.AreEqual(7, page.CharCount);
+			page.Clear();
+			Assert.AreEqual("", page.Text);
+		}
+
+		[Test]
+		public void IndentInAndOut()
+		{
+			EditorPage page = new EditorPage(Script("a\n  b\n\tc\nd"));
+			page.SelectAll();
+			page.IndentIn();
+			Assert.AreEqual("\ta\n\t  b\n\t\tc\n\td", page.Text);
+			page.IndentOut();
+			page.IndentOut();
+			Assert.AreEqual("a\n  b\nc\nd", page.Text);
+		}
+
+		[Test]
+		public void CommentAndUncomment()
+		{
+			EditorPage page = new EditorPage(Script("a\n\t//b\nc"));
+			page.SelectAll();
+			page.Comment();
+			Assert.AreEqual("//a\n//\t//b\n//c", page.Text);
+			page.Uncomment();
+			page.Uncomment();
+			Assert.AreEqual("a\n\tb\nc", page.Text);
+		}
+
+		[Test]
+		public void Find()
+		{
+			EditorPage page = new EditorPage(Script("cat\nconcat Cat\n"));
+			int selections = 0;
+			page.SelectionChanged += delegate { selections++; };
+			Assert.IsTrue(page.Find("cat", true, true, false, false));
+			Assert.AreEqual("cat", Selected(page));
+			Assert.Greater(selections, 0);
+			// Neither "concat" nor "Cat" is the whole word with its case.
+			Assert.IsFalse(page.Find("cat", true, true, false, false));
+			Assert.IsTrue(page.Find("cat", true, false, false, false));
+			Assert.IsTrue(page.Find("CAT", false, true, false, false));
+			Assert.AreEqual("Cat", Selected(page));
+			Assert.IsTrue(page.Find("cat", true, true, false, true));
+			Assert.AreEqual("cat", Selected(page));
+			Assert.IsTrue(page.Find("cat", false, true, true, true));
+			Assert.AreEqual("Cat", Selected(page));
+			Assert.IsTrue(page.Find("cat", true, true, true, false));
+			Assert.AreEqual("cat", Selected(page));
+			Assert.IsFalse(page.Find("dog", false, false, false, true));
+		}
+
+		[Test]
+		public void Replace()
+		{
+			EditorPage page = new EditorPage(Script("one two\nthree"));
+			page.Replace("2");
+			Assert.AreEqual("one two\nthree", page.Text);
+			page.Find("two", true, true, false, false);
+			page.Replace("2");
+			Assert.AreEqual("one 2\nthree", page.Text);
 		}
 	}
 }
