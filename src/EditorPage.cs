@@ -131,6 +131,8 @@ namespace DalvaLio.Gui
 				}
 			} catch(Exception e) {
 				Console.Error.WriteLine(e);
+				this.sourceBuffer.EndNotUndoableAction();
+				return;
 			}
 			this.sourceBuffer.EndNotUndoableAction();
 			this.sourceBuffer.PlaceCursor(this.sourceBuffer.StartIter);
@@ -149,6 +151,7 @@ namespace DalvaLio.Gui
 				}
 			} catch(Exception e) {
 				Console.WriteLine(e);
+				return;
 			}
 			this.sourceBuffer.Modified = false;
 			this.FileName = fileName;

@@ -41,11 +41,15 @@ namespace DalvaLio.Tests
 			Assert.AreEqual(Path.GetFileName(fileName), page.Title);
 			Assert.AreEqual(1, nameChanges);
 			Assert.IsFalse(page.CanUndo);
-			page.Open(fileName + ".missing");
-			Assert.AreEqual("a\nb\n", page.Text);
 
 			page.Comment();
 			Assert.IsTrue(page.Modified);
+			// A file that can't be read or written leaves the name and the unsaved edit as they were.
+			page.Open(fileName + ".missing");
+			page.Save(Path.Combine(fileName + ".missing", "a.dl"));
+			Assert.AreEqual("//a\nb\n", page.Text);
+			Assert.IsTrue(page.Modified);
+			Assert.AreEqual(fileName, page.FileName);
 			string saved = fileName + ".dl";
 			page.Save(saved);
 			Assert.AreEqual("//a\nb\n", File.ReadAllText(saved));
