@@ -175,7 +175,7 @@ namespace DalvaLio.Gui
 			};
 			
 			operation.DrawPage += delegate(object o, DrawPageArgs args) {
-             	compositor.DrawPage(args.Context, args.PageNr);
+				compositor.DrawPage(args.Context, args.PageNr);
 			};
 
 			return operation.Run(PrintOperationAction.PrintDialog, parent);
@@ -365,7 +365,6 @@ namespace DalvaLio.Gui
 		{
 			SourceLanguageManager manager = new SourceLanguageManager();
 			
-			// Add exec dir to search path
 			List<string> searchPath = new List<string>(manager.SearchPath);
 			// Adds the executable's directory to the search path so a "dalvalio" language
 			// definition shipped next to the program can be found.
